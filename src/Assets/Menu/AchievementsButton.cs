@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class AchievementsButton : RequireLoginButton {
+
+	public override void Pressed () {
+
+		GameServices.ShowAchievements();
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class FontList : MonoBehaviour {
+    
+    public Sprite[] sprites;
+    
+}
