@@ -181,7 +181,7 @@ public class Actor : Tile {
     dir = bestDir;
   }
 
-  public virtual void SetMove(D d, bool attack) {
+  public virtual void SetMove(D d, bool attack = false) {
     if (spawnGfx != null) {
       if (spawnGfx.active) spawnGfx.Release();
       spawnGfx = null;

@@ -19,7 +19,7 @@ public class Bomb : Tile {
     if (hitCount > 0) return;
     hitCount = (source is Bomb) ? (source as Bomb).hitCount + 1 : 1;
     dir = source.dir;
-    List<Pos> ns = pos.GetNeighbours();
+    List<Pos> ns = pos.GetNeighbours(true);
     if (source is Bomb) hitMap = (source as Bomb).hitMap;
     else hitMap = new Dictionary<Pos, int>();
 

@@ -153,7 +153,7 @@ public class CameraControl {
 		}
 	}
 
-	public void ShakeDir(Tile.Dir dir, int strength){
+	public void ShakeDir(Tile.Dir dir, int strength = 4){
 		switch(dir){
 			case Tile.Dir.NONE:
 			case Tile.Dir.UP:
@@ -171,7 +171,7 @@ public class CameraControl {
 		}
 	}
 
-	public void ShakeDist(Pos a, Pos b, int distMax, int strength){
+	public void ShakeDist(Pos a, Pos b, int distMax = 10, int strength = 6){
 		Shake(0, (int) (a.DistToModifier(b, distMax) * strength));
 	}
 	

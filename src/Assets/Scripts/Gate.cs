@@ -47,7 +47,7 @@ public class Gate : Tile {
 		Tile floor = null;
 		map.tiles.TryGetValue(pos, out floor);
 		if (floor != null) {
-			floor.prop &= ~Prop.WALKABLE;
+			floor.prop &= ~Prop.WALL;
 		}
 		map.occupied.Remove(pos);
 		open = true;

@@ -12,7 +12,7 @@ public class Surprise : Tile {
 			Tile target = null;
 			Tile.map.occupied.TryGetValue (pos, out target); //get the enemy that sits on top of the suprise
 			if (target != null){
-				Hit (target, true); //hit enemy
+				target.Hit (this, true); //hit enemy
 			}
 			Kill(); //suprise tile is killed and does not drop it may later come to life
 			
