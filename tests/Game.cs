@@ -11,10 +11,15 @@ using Xunit;
 // file, the stand-in server beside the build and a fixed seed.
 public static class Game {
   public static void Start(string scene, GameController.Mode mode = GameController.Mode.TUTORIAL, uint seed = 1) {
-    Host.Reset();
-    Scenes.Init();
     PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "rustbucket-test-" + Guid.NewGuid() + ".txt");
     WWW.root = Path.Combine(AppContext.BaseDirectory, "server");
+    Restart(scene, mode, seed);
+  }
+
+  // As the game is started again on the same machine: the save file and the server stay.
+  public static void Restart(string scene, GameController.Mode mode = GameController.Mode.TUTORIAL, uint seed = 1) {
+    Host.Reset();
+    Scenes.Init();
     InitGame.initialized = false;
     AdsManager.instance = null;
     CrossPromotion.instance = null;

@@ -142,7 +142,7 @@ public class Lib : MonoBehaviour {
     bishopScenes = Table("idle*4,in:4>idle,out:6");
     mimicScenes = Table("wait*4,open:6");
     mokujinScenes = Table("idle*4,ready*4,wake:4>idle,sleep:4,death:8");
-    snakeScenes = Table("none*2", Each(DIRS, "#*4", "#Change:4>#"));
+    snakeScenes = Table("none*8", Each(DIRS, "#*4", "#Change:4>#"));
 
     keyScenes = Table("down*4,up*4,toDown:4>down,unlock:6");
     keyWoodScenes = Table("down*4,up*4,toDown:4>down,burn:8");

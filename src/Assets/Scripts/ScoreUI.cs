@@ -8,9 +8,17 @@ public class ScoreUI : MonoBehaviour {
 
   public Sprite[] sprites;
   public Vector3 offset;
-  public bool visible = true;
   public List<Image> digits = new List<Image>();
   int _value;
+  bool _visible = true;
+
+  public bool visible {
+    get { return _visible; }
+    set {
+      _visible = value;
+      UpdateDigits();
+    }
+  }
 
   public int value {
     get { return _value; }
