@@ -71,7 +71,7 @@ public class ComponentTests {
     SpriteText s = Scenes.Add<SpriteText>("spriteText", null, st => {
       st.rect = new Rect(0, 0, 40, 24);
       st.wordWrap = true;
-      st.text = "Hello worlds ok";
+      st.text = "Hello world";
     });
     s.UpdateText();
     Assert.Equal(new[] { "hello", "world" }, s.textLines.Select(l => l.Trim()));

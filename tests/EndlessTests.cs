@@ -150,4 +150,24 @@ public class EndlessTests {
     Assert.Equal(12, PlayerPrefs.GetInt("coinsBest"));
     Assert.Equal(16, Game.Find<FailUI>("FailUI").totalCoins.value);
   }
+
+  // Rooms after rooms, walked at random: every scene asked of Lib exists, nothing throws, and each
+  // one-off effect ends and hands its sprite back.
+  [Fact]
+  public void RandomRunsThroughManyRoomsHoldTogether() {
+    string[] keys = { "up", "right", "down", "left" };
+    for (uint seed = 1; seed <= 3; seed++) {
+      Game.Start("Main", GameController.Mode.ENDLESS, seed);
+      Game.Run("frames 2");
+      for (int i = 0; i < 40; i++) {
+        if (i % 8 == 7) BreakGate(Rng.CoinFlip());
+        GameController.coins = 50;
+        if (PopUp.activePopUp != null) Game.Run("click continueButton");
+        Game.Run(keys[Rng.GetInt(4)]);
+      }
+      Game.Run("frames 60");
+      Assert.DoesNotContain(map.anims, a => a.destroyOnFinish);
+      Assert.True(Room.roomCount >= 1 || Room.rooms.Count > 1);
+    }
+  }
 }

@@ -97,6 +97,9 @@ public class FlowTests {
     Assert.False(GameController.paidGame);
     ui.OnPressRalnozo();
     Assert.True(Game.Said("open URL: http://www.gamestudio.example/"));
+    GameController.mode = GameController.Mode.ENDLESS;
+    ui.OnPressShare();
+    Assert.True(Game.Said("share: I got to room 4 in Rust Bucket!"));
 
     Game.Run("click cogButton");
     Assert.Equal("Settings", Game.scene);

@@ -45,6 +45,26 @@ public static class Game {
     Host.Frames(2 * TransitionCanvas.SLIDE_FRAMES + 2);
   }
 
+  // A 5x4 room for the tests' own levels; the player starts at (2,4) facing up, the exit is at (5,1).
+  public const string ROOM = @"
+start: [2, 4]
+dir: up
+rows:
+  - '#######'
+  - '#.....#'
+  - '#.....#'
+  - '#.....#'
+  - '#.....#'
+  - '#######'
+things:
+  - {id: Exit, at: [5, 1]}
+";
+
+  // The thing of type T standing at (x, y).
+  public static T At<T>(int x, int y) where T : Tile {
+    return gc.map.allTiles.OfType<T>().FirstOrDefault(t => t.pos == new Pos(x, y));
+  }
+
   public static void Run(params string[] commands) {
     foreach (string c in commands) Program.Run(c);
   }

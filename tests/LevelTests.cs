@@ -3,28 +3,9 @@ using UnityEngine;
 using Xunit;
 
 public class LevelTests {
-  // A 5x4 room; the player starts at (2,4) facing up.
-  const string ROOM = @"
-start: [2, 4]
-dir: up
-rows:
-  - '#######'
-  - '#.....#'
-  - '#.....#'
-  - '#.....#'
-  - '#.....#'
-  - '#######'
-things:
-  - {id: Exit, at: [5, 1]}
-";
-
-  static T At<T>(int x, int y) where T : Tile {
-    return Game.gc.map.allTiles.OfType<T>().FirstOrDefault(t => t.pos == new Pos(x, y));
-  }
-
   [Fact]
   public void ArrowKeysMoveThePlayerATileATurnAndWallsBump() {
-    Game.Level(ROOM);
+    Game.Level(Game.ROOM);
     Game.Run("up");
     Assert.Equal(new Pos(2, 3), Game.player.pos);
     Assert.Equal(1, Game.gc.turnCount);
@@ -36,15 +17,15 @@ things:
 
   [Fact]
   public void ASwipeMovesThePlayerLikeAKey() {
-    Game.Level(ROOM);
+    Game.Level(Game.ROOM);
     Game.Run("swipe right");
     Assert.Equal(new Pos(3, 4), Game.player.pos);
   }
 
   [Fact]
   public void AMonsterChasesAndIsKilledByAMoveIntoIt() {
-    Game.Level(ROOM + "  - {id: Skeleton, at: [2, 1]}");
-    Monster skull = At<Monster>(2, 1);
+    Game.Level(Game.ROOM + "  - {id: Skeleton, at: [2, 1]}");
+    Monster skull = Game.At<Monster>(2, 1);
     Game.Run("up");
     Assert.Equal(new Pos(2, 2), skull.pos);
     Assert.True(Game.gc.map.dangerMap.ContainsKey(new Pos(2, 3)));
@@ -57,8 +38,8 @@ things:
 
   [Fact]
   public void CratesArePushedAndOilSlides() {
-    Game.Level(ROOM.Replace("'#.....#'\n  - '#######'", "'#~~~..#'\n  - '#######'") + "  - {id: Crate, at: [2, 3]}");
-    Crate crate = At<Crate>(2, 3);
+    Game.Level(Game.ROOM.Replace("'#.....#'\n  - '#######'", "'#~~~..#'\n  - '#######'") + "  - {id: Crate, at: [2, 3]}");
+    Crate crate = Game.At<Crate>(2, 3);
     Game.Run("up");
     Assert.Equal(new Pos(2, 2), crate.pos);
     Assert.Equal(new Pos(2, 3), Game.player.pos);
@@ -71,12 +52,12 @@ things:
 
   [Fact]
   public void ASoftSwitchHoldsADoorOpenAndAHardSwitchForGood() {
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: Door1, at: [4, 1]}
   - {id: SoftSwitch, at: [2, 3], targets: [[4, 1]]}
   - {id: Door1, at: [5, 2]}
   - {id: HardSwitch, at: [3, 4], targets: [[5, 2]]}");
-    Door soft = At<Door>(4, 1), hard = At<Door>(5, 2);
+    Door soft = Game.At<Door>(4, 1), hard = Game.At<Door>(5, 2);
     Assert.Equal(Door.State.UP, soft.state);
     Game.Run("up");
     Assert.Equal(Door.State.DOWN, soft.state);
@@ -89,11 +70,11 @@ things:
 
   [Fact]
   public void AKeyFollowsThePlayerAndOpensALock() {
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: Key, at: [2, 3]}
   - {id: Lock, at: [3, 1]}");
-    Follower key = At<Follower>(2, 3);
-    Lock l = At<Lock>(3, 1);
+    Follower key = Game.At<Follower>(2, 3);
+    Lock l = Game.At<Lock>(3, 1);
     Game.Run("up");
     Assert.Equal(Game.player, key.leader);
     Assert.Equal(new Pos(2, 4), key.pos);
@@ -108,7 +89,7 @@ things:
 
   [Fact]
   public void ATelePadSendsThePlayerToItsPair() {
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: TelePad, at: [2, 3], target: [5, 3]}
   - {id: TelePad, at: [5, 3]}");
     Game.Run("up");
@@ -118,7 +99,7 @@ things:
 
   [Fact]
   public void DyingRestartsTheLevelAtTheLastCheckpoint() {
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: Checkpoint, at: [1, 4]}
   - {id: Skeleton, at: [1, 2]}");
     Game.Run("left");
@@ -133,7 +114,7 @@ things:
 
   [Fact]
   public void ReachingTheExitCompletesTheLevelAndGoesOn() {
-    Game.Level(ROOM.Replace("[5, 1]", "[2, 3]"));
+    Game.Level(Game.ROOM.Replace("[5, 1]", "[2, 3]"));
     Game.Run("up", "frames 60");
     Assert.Equal(2, PlayerPrefs.GetInt("TUTORIAL" + LevelSelectUI.LEVELS[0]));
     Assert.Equal(1, PlayerPrefs.GetInt("TUTORIAL" + LevelSelectUI.LEVELS[1]));
@@ -143,7 +124,7 @@ things:
 
   [Fact]
   public void TheLastLevelOfAPackGoesToCongrats() {
-    Game.Level(ROOM.Replace("[5, 1]", "[2, 3]"), LevelSelectUI.LEVELS[9]);
+    Game.Level(Game.ROOM.Replace("[5, 1]", "[2, 3]"), LevelSelectUI.LEVELS[9]);
     Game.Run("up", "frames 60");
     Assert.Equal("Congrats", Game.scene);
   }

@@ -4,29 +4,11 @@ using Xunit;
 
 // The rules the levels rest on, each through a small level of the test's own.
 public class RuleTests {
-  const string ROOM = @"
-start: [2, 4]
-dir: up
-rows:
-  - '#######'
-  - '#.....#'
-  - '#.....#'
-  - '#.....#'
-  - '#.....#'
-  - '#######'
-things:
-  - {id: Exit, at: [5, 1]}
-";
-
   static Map map { get { return Game.gc.map; } }
-
-  static T At<T>(int x, int y) where T : Tile {
-    return map.allTiles.OfType<T>().FirstOrDefault(t => t.pos == new Pos(x, y));
-  }
 
   [Fact]
   public void ACoinIsCollectedOnceAndItsTriggerGoes() {
-    Game.Level(ROOM + "  - {id: Coin, at: [2, 3]}");
+    Game.Level(Game.ROOM + "  - {id: Coin, at: [2, 3]}");
     Game.Run("up");
     Assert.Equal(1, GameController.coins);
     Assert.Equal(1, Game.gc.gameUI.coins.value);
@@ -37,13 +19,13 @@ things:
 
   [Fact]
   public void SlavedSwitchesPowerTheirTargetsOnlyTogether() {
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: Door1, at: [4, 1]}
   - {id: HardSwitch, at: [1, 3], targets: [[4, 1]]}
   - {id: HardSwitch, at: [3, 3], master: [1, 3]}");
-    Door door = At<Door>(4, 1);
+    Door door = Game.At<Door>(4, 1);
     Game.Run("up", "left");
-    Assert.True(At<Switch>(1, 3).power);
+    Assert.True(Game.At<Switch>(1, 3).power);
     Assert.Equal(Door.State.UP, door.state);
     Game.Run("right", "right");
     Assert.Equal(Door.State.DOWN, door.state);
@@ -51,10 +33,10 @@ things:
 
   [Fact]
   public void ATimerSwitchStaysOnItsDelayAfterItIsLeft() {
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: Door1, at: [4, 1]}
   - {id: SoftSwitch, at: [2, 3], targets: [[4, 1]], delay: 4}");
-    Door door = At<Door>(4, 1);
+    Door door = Game.At<Door>(4, 1);
     // The delay counts the phases, two a turn.
     Game.Run("up", "down");
     Assert.Equal(Door.State.DOWN, door.state);
@@ -64,19 +46,19 @@ things:
 
   [Fact]
   public void AKillSwitchFiresWhenTheLastMonsterFalls() {
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: Door1, at: [4, 1]}
   - {id: KillSwitch, at: [5, 4], targets: [[4, 1]]}
   - {id: Skeleton, at: [2, 1]}");
     Game.Run("up");
-    Assert.Equal(Door.State.UP, At<Door>(4, 1).state);
+    Assert.Equal(Door.State.UP, Game.At<Door>(4, 1).state);
     Game.Run("up");
-    Assert.Equal(Door.State.DOWN, At<Door>(4, 1).state);
+    Assert.Equal(Door.State.DOWN, Game.At<Door>(4, 1).state);
   }
 
   [Fact]
   public void ASurpriseAppearsWhenItsSwitchFires() {
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: SurpriseSnake, at: [4, 1], path: '[4,1]>[4,3]'}
   - {id: HardSwitch, at: [1, 4], targets: [[4, 1]]}");
     Game.Run("left");
@@ -87,8 +69,8 @@ things:
 
   [Fact]
   public void StealthGrassHidesThePlayerFromChasers() {
-    Game.Level(ROOM.Replace("'#.....#'\n  - '#######'", "'#.,...#'\n  - '#######'") + "  - {id: Skeleton, at: [2, 1]}");
-    Monster skull = At<Monster>(2, 1);
+    Game.Level(Game.ROOM.Replace("'#.....#'\n  - '#######'", "'#.,...#'\n  - '#######'") + "  - {id: Skeleton, at: [2, 1]}");
+    Monster skull = Game.At<Monster>(2, 1);
     Game.Run("left", "right");
     Assert.True(Game.player.stealthed > 0);
     Assert.Empty(map.walkDist);
@@ -100,12 +82,12 @@ things:
 
   [Fact]
   public void ABombBlowsUpWhatIsAroundIt() {
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: Bomb, at: [2, 3]}
   - {id: Breakable, at: [3, 2]}
   - {id: Bomb, at: [1, 2]}
   - {id: Crate, at: [1, 1]}");
-    Tile[] around = { At<Bomb>(2, 3), At<Breakable>(3, 2), At<Bomb>(1, 2), At<Crate>(1, 1) };
+    Tile[] around = { Game.At<Bomb>(2, 3), Game.At<Breakable>(3, 2), Game.At<Bomb>(1, 2), Game.At<Crate>(1, 1) };
     Game.Run("up");
     Assert.All(around, t => Assert.False(t.active));
     Assert.True(Game.player.active);
@@ -113,8 +95,8 @@ things:
 
   [Fact]
   public void ASplitterSplitsIntoSlimesWhereThereIsRoom() {
-    Game.Level(ROOM + "  - {id: Splitter, at: [2, 2]}");
-    Splitter splitter = At<Splitter>(2, 2);
+    Game.Level(Game.ROOM + "  - {id: Splitter, at: [2, 2]}");
+    Splitter splitter = Game.At<Splitter>(2, 2);
     Game.Run("up", "up");
     Assert.False(splitter.active);
     // Not back towards the hit.
@@ -125,7 +107,7 @@ things:
   [Fact]
   public void WeaponsReachAsTheirKindDoes() {
     // The axe swings across three tiles.
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: Axe, at: [2, 3]}
   - {id: Breakable, at: [1, 1]}
   - {id: Breakable, at: [2, 1]}
@@ -137,19 +119,19 @@ things:
     Assert.Equal(new Pos(2, 2), Game.player.pos);
 
     // The spear reaches two tiles.
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: Spear, at: [2, 3]}
   - {id: Breakable, at: [2, 1]}");
-    Breakable pot = At<Breakable>(2, 1);
+    Breakable pot = Game.At<Breakable>(2, 1);
     Game.Run("up", "up");
     Assert.False(pot.active);
     Assert.Equal(new Pos(2, 3), Game.player.pos);
 
     // The hammer breaks a push statue, using a charge.
-    Game.Level(ROOM + @"
+    Game.Level(Game.ROOM + @"
   - {id: Hammer, at: [2, 3]}
   - {id: SkeletonPush, at: [2, 1]}");
-    Monster statue = At<Monster>(2, 1);
+    Monster statue = Game.At<Monster>(2, 1);
     Game.Run("up");
     Assert.Equal(10, Game.player.weaponCharges);
     Assert.Equal(10, Game.gc.gameUI.charges.value);
@@ -160,18 +142,18 @@ things:
 
   [Fact]
   public void APushStatueShovesThePlayerInsteadOfHitting() {
-    Game.Level(ROOM + "  - {id: SkeletonPush, at: [2, 1]}");
+    Game.Level(Game.ROOM + "  - {id: SkeletonPush, at: [2, 1]}");
     Game.Run("up");
     Assert.Equal(new Pos(2, 3), Game.player.pos);
     Assert.True(Game.player.active);
-    Assert.Equal(new Pos(2, 2), At<Monster>(2, 2).pos);
+    Assert.Equal(new Pos(2, 2), Game.At<Monster>(2, 2).pos);
     Game.Run("right", "left");
     Assert.True(Game.player.active);
   }
 
   [Fact]
   public void AHopperJumpsTwoTilesOverTwoTurns() {
-    Game.Level(ROOM + "  - {id: Hopper, at: [2, 1]}");
+    Game.Level(Game.ROOM + "  - {id: Hopper, at: [2, 1]}");
     Hopper hopper = map.allTiles.OfType<Hopper>().Single();
     Game.Run("left");
     Assert.Equal(new Pos(2, 2), hopper.pos);

@@ -222,7 +222,8 @@ public class Map {
     return new Pos(xy[0], xy[1]);
   }
 
-  static Tile TileAt(Dictionary<Pos, Tile> placed, Pos p) {
-    return placed.ContainsKey(p) ? placed[p] : map.tiles[p];
+  // The thing placed at p, else the floor there.
+  Tile TileAt(Dictionary<Pos, Tile> placed, Pos p) {
+    return placed.ContainsKey(p) ? placed[p] : tiles[p];
   }
 }
