@@ -52,11 +52,9 @@ public class GameCenterSingleton {
 // Stand-in for the Google Play sign-in listener: sign-in never succeeds here.
 public static class GooglePlaySignInListener {
   public static bool sessionSignIn;
-  public static int signInRequests;
   public static void Init() { }
   public static bool CanSignInUser() { return false; }
   public static void SignIn() {
-    signInRequests++;
     Host.Say("sign-in: not signed in");
   }
 }

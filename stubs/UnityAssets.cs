@@ -87,7 +87,6 @@ namespace UnityEngine {
 
     public void SetFloat(int id, float value) { floats[id] = value; }
     public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
-    public float GetFloat(int id) { return floats.ContainsKey(id) ? floats[id] : 0; }
     public bool SetPass(int pass) { return true; }
   }
 
@@ -164,12 +163,6 @@ namespace UnityEngine {
       return Values().TryGetValue(key, out v) ? v : defaultValue;
     }
     public static void SetString(string key, string value) { Set(key, value); }
-    public static bool HasKey(string key) { return Values().ContainsKey(key); }
-
-    public static void DeleteAll() {
-      Values().Clear();
-      Save();
-    }
 
     public static void Save() {
       string dir = Path.GetDirectoryName(Path.GetFullPath(path));

@@ -158,7 +158,6 @@ namespace UnityEngine {
     internal static void EndFrame() { pressed.Clear(); }
 
     public static bool anyKey { get { return pressed.Count > 0; } }
-    public static bool anyKeyDown { get { return pressed.Count > 0; } }
     public static bool GetKey(KeyCode key) { return pressed.Contains(key); }
     public static bool GetKeyDown(KeyCode key) { return pressed.Contains(key); }
 
@@ -169,7 +168,6 @@ namespace UnityEngine {
       }
       return 0;
     }
-    public static float GetAxis(string axis) { return GetAxisRaw(axis); }
 
     static float Axis(KeyCode a, KeyCode b) { return pressed.Contains(a) || pressed.Contains(b) ? 1 : 0; }
   }

@@ -285,8 +285,6 @@ namespace UnityEngine {
       }
     }
 
-    public int childCount { get { return children.Count; } }
-    public Transform GetChild(int i) { return children[i]; }
     public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
   }
 
@@ -358,7 +356,6 @@ namespace UnityEngine {
     public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
     public Rect rect = new Rect(0, 0, 1, 1);
     public RenderTexture targetTexture;
-    public int renders;
 
     public static Camera main {
       get {
@@ -372,8 +369,8 @@ namespace UnityEngine {
 
     public Matrix4x4 projectionMatrix { get { return new Matrix4x4(); } }
 
-    // No pixels: a render is counted, and its target keeps its size.
-    public void Render() { renders++; }
+    // No pixels: the target keeps its size.
+    public void Render() { }
   }
 
   public class Canvas : Behaviour { }

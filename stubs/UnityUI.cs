@@ -13,7 +13,6 @@ namespace UnityEngine.Events {
   public class UnityEvent {
     List<UnityAction> listeners = new List<UnityAction>();
     public void AddListener(UnityAction call) { listeners.Add(call); }
-    public void RemoveListener(UnityAction call) { listeners.Remove(call); }
     public void Invoke() { foreach (UnityAction a in listeners.ToList()) a(); }
   }
 }
@@ -21,7 +20,6 @@ namespace UnityEngine.Events {
 namespace UnityEngine.EventSystems {
   public class PointerEventData {
     public Vector2 position;
-    public Vector2 pressPosition;
   }
 
   public interface IPointerEnterHandler { void OnPointerEnter(PointerEventData data); }
