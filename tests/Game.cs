@@ -32,6 +32,7 @@ public static class Game {
     GameController.coins = GameController.roomScore = 0;
     Map.firstPlay = true;
     Map.loadCheckpoint = false;
+    Room.weaponDrop = 0;
     SceneManager.LoadScene(scene);
     Rng.Init(seed);
   }

@@ -164,4 +164,31 @@ public class RuleTests {
     Assert.Equal(new Pos(2, 3), hopper.pos);
     Assert.Equal(hopper, map.occupied[new Pos(2, 3)]);
   }
+
+  [Fact]
+  public void AFlameBurnsWhatStandsOnItInItsBurningPhase() {
+    Game.Level(Game.ROOM + "  - {id: Flame1, at: [1, 4]}");
+    Game.Run("left");
+    Assert.Equal(new Pos(1, 4), Game.player.pos);
+    Assert.True(map.dangerMap.ContainsKey(new Pos(1, 4)));
+    Game.Run("left");
+    Assert.False(Game.player.active);
+    Assert.True(Game.Said("sound: flame"));
+  }
+
+  [Fact]
+  public void ATurretsFireballTravelsItsLaneAndBreaksWhatItMeets() {
+    Game.Level(Game.ROOM + @"
+  - {id: Turret2, at: [1, 2], delay: 4}
+  - {id: Breakable, at: [5, 2]}");
+    Breakable pot = Game.At<Breakable>(5, 2);
+    Game.Run("right");
+    FireBall ball = map.enemyActors.OfType<FireBall>().Single();
+    Assert.Equal(new Pos(2, 2), ball.pos);
+    Game.Run("left");
+    Assert.Equal(new Pos(3, 2), ball.pos);
+    Game.Run("right", "left");
+    Assert.False(ball.active);
+    Assert.False(pot.active);
+  }
 }

@@ -12,7 +12,7 @@ public class FireBall : Actor {
     public bool dead;
 
 	public FireBall(string id, int x, int y, Dir dir) : 
-		base(id, x, y) {
+		base(id, x, y, false) {
 		this.dir = dir;
 		map.enemyActors.Add(this);
 		spawning = true;

@@ -2,7 +2,7 @@ public class Flame : Actor {
 	public int phase;
 
 	public Flame(string id, int x, int y) : 
-		base(id, x, y) {
+		base(id, x, y, false) {
 		map.enemyActors.Add(this);
 		phase = idN - 1;
 		prop |= Prop.FIRE;
