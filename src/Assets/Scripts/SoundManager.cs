@@ -40,6 +40,7 @@ public static class SoundManager {
     QueueDelaySound(name, volume, 0);
   }
 
+  // tag: the callers pass it, always empty; no sound here is told apart by it.
   public static void QueueDistSound(string name, int dist, string tag = "", float volume = 1f) {
     QueueDelaySound(name, volume * DistVolume(dist), 0);
   }
