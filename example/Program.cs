@@ -21,6 +21,7 @@ public static class Program {
     Scenes.Init();
     if (args.Length > 1) GameController.mode = (GameController.Mode)Enum.Parse(typeof(GameController.Mode), args[1], true);
     SceneManager.LoadScene(args.Length > 0 ? args[0] : "Intro");
+    Host.Frame(); // the scene's first frame (its Awake and Start) runs before any input, as in Unity
     string line;
     while ((line = Console.ReadLine()) != null) {
       if (line.Trim() != "") Run(line.Trim());
