@@ -102,14 +102,28 @@ public class LevelTests {
     Game.Level(Game.ROOM + @"
   - {id: Checkpoint, at: [1, 4]}
   - {id: Skeleton, at: [1, 2]}");
+    Monster skull = Game.At<Monster>(1, 2);
     Game.Run("left");
     Assert.Equal("(1,4)", PlayerPrefs.GetString("checkpointStart"));
-    Game.Run("up");
+    // The monsters' phase goes on in the turn the checkpoint is met.
+    Assert.Equal(new Pos(1, 3), skull.pos);
+    Game.Run("down");
     Assert.False(Game.player.active);
     Game.Run("frames 100");
     Assert.Equal("Main", Game.scene);
     Assert.True(Game.player.active);
     Assert.Equal(new Pos(1, 4), Game.player.pos);
+  }
+
+  [Fact]
+  public void APushOntoACheckpointEndsTheMonstersPhaseOnce() {
+    Game.Level(Game.ROOM + @"
+  - {id: Checkpoint, at: [3, 4]}
+  - {id: SkeletonPush, at: [1, 4]}");
+    Game.Run("down");
+    Assert.Equal(new Pos(3, 4), Game.player.pos);
+    Assert.Equal("(3,4)", PlayerPrefs.GetString("checkpointStart"));
+    Assert.Equal(GameController.State.NORMAL, Game.gc.state);
   }
 
   [Fact]

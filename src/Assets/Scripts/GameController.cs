@@ -35,6 +35,7 @@ public class GameController : MonoBehaviour {
   public List<Gfx> gfxs = new List<Gfx>();
   public int height;
   public State state;
+  public State phase; // the phase under way: a checkpoint met in it hands the turn back to it
   public int turnCount;
   public int actionCount;
   public int moveCount;
@@ -124,7 +125,7 @@ public class GameController : MonoBehaviour {
         break;
       case State.CHECKPOINT:
         PlayerPrefs.SetString("checkpointStart", Map.playerStart.ToString());
-        state = State.NORMAL;
+        state = phase;
         break;
       case State.GAME_OVER:
         if (countdown > 0 && --countdown == 0) LevelSelectUI.PlayLevel(selectedLevelN, true);
@@ -143,7 +144,7 @@ public class GameController : MonoBehaviour {
   }
 
   void BeginPhase(State phase) {
-    state = phase;
+    state = this.phase = phase;
     actionCount++;
     moveCount = Actor.MOVE_FRAMES;
     if (phase == State.PLAYER_TURN) {
