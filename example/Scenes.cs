@@ -38,7 +38,8 @@ public static class Scenes {
       case "Intro": Intro(); break;
       case "Title": Button("playButton", null, () => TransitionCanvas.ToScene("ModeSelect")); break;
       case "ModeSelect":
-        Button("levelsButton", null, () => TransitionCanvas.ToScene("LevelSelect"));
+        Button("levelsButton", null, InMode(GameController.Mode.TUTORIAL, () => TransitionCanvas.ToScene("LevelSelect")));
+        Button("endlessButton", null, InMode(GameController.Mode.ENDLESS, () => TransitionCanvas.ToScene("Main")));
         Button("backButton", null, () => TransitionCanvas.ToScene("Title"));
         break;
       case "LevelSelect": LevelSelect(); break;
@@ -47,6 +48,14 @@ public static class Scenes {
       case "Fail": Fail(); break;
       case "Settings": Settings(); break;
     }
+  }
+
+  // A button that chooses the game mode before it goes on (the levels are TUTORIAL, as in SegueLevel).
+  static UnityAction InMode(GameController.Mode mode, UnityAction then) {
+    return () => {
+      GameController.mode = mode;
+      then();
+    };
   }
 
   static void Intro() {
@@ -123,7 +132,7 @@ public static class Scenes {
       ui.backButton = Button("backButton", ui.transform, ui.OnPressBack);
       ui.cogButton = Button("cogButton", ui.transform, ui.OnPressCog);
       ui.leaderboardButton = Button("leaderboardButton", ui.transform, null);
-      Button("levelSelectButton", ui.transform, ui.OnPressLevelSelect);
+      Button("levelSelectButton", ui.transform, InMode(GameController.Mode.TUTORIAL, ui.OnPressLevelSelect));
       ui.roomScore = Score("roomScore", ui.transform);
       ui.roomBest = Score("roomBest", ui.transform);
       ui.coinScore = Score("coinScore", ui.transform);

@@ -15,7 +15,8 @@ public class FlowTests {
 
   [Fact]
   public void TheLevelSelectShowsSavedProgressAndPlaysALevel() {
-    Game.Start("Title");
+    // After an endless run, the mode select's levels button goes back to the tutorial levels.
+    Game.Start("Title", GameController.Mode.ENDLESS);
     LevelSelectUI.CompleteLevel(LevelSelectUI.LEVELS[0]);
     PlayerPrefs.SetInt("lastPlayed", 12);
     Game.Run("click playButton", "click levelsButton");
@@ -55,6 +56,9 @@ public class FlowTests {
     Assert.Equal("LevelSelect", Game.scene);
     Game.Run("click backButton");
     Assert.Equal("ModeSelect", Game.scene);
+    Game.Run("click endlessButton");
+    Assert.Equal("Main", Game.scene);
+    Assert.Single(Room.rooms);
   }
 
   [Fact]
@@ -110,6 +114,7 @@ public class FlowTests {
     UnityEngine.SceneManagement.SceneManager.LoadScene("Fail");
     Game.Run("click levelSelectButton");
     Assert.Equal("LevelSelect", Game.scene);
+    Assert.Equal(GameController.Mode.TUTORIAL, GameController.mode);
     UnityEngine.SceneManagement.SceneManager.LoadScene("Fail");
     Game.Run("space");
     Assert.Equal("Main", Game.scene);
