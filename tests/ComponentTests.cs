@@ -65,6 +65,22 @@ public class ComponentTests {
   }
 
   [Fact]
+  public void ImageTextDrawsInItsOwnFontAndShowsNothingWhileHidden() {
+    Text().text = "ab";
+    FontList font = new GameObject("font2").AddComponent<FontList>();
+    font.sprites = Enumerable.Range(0, 40).Select(i => Blank(6, 8)).ToArray();
+    ImageText hidden = Scenes.Add<ImageText>("text2", null, t => {
+      t.fontList = font;
+      t.visible = false;
+    });
+    hidden.text = "ab";
+    Assert.All(hidden.lines[0], i => {
+      Assert.Contains(i.sprite, font.sprites);
+      Assert.False(i.enabled);
+    });
+  }
+
+  [Fact]
   public void SpriteTextWrapsItsLinesInItsRectWithEightWideCharacters() {
     Game.Start("Title");
     SpriteText.initialised = false;
@@ -82,6 +98,10 @@ public class ComponentTests {
       Assert.Equal(8, r.sprite.rect.width);
       Assert.Same(s.transform, r.transform.parent);
     });
+    // Hidden, the pooled characters and the ones made anew stay off.
+    s.visible = false;
+    s.SetText("hello big world");
+    Assert.All(s.lines.SelectMany(l => l).Where(r => r != null), r => Assert.False(r.enabled));
   }
 
   [Fact]
@@ -125,6 +145,26 @@ public class ComponentTests {
     VectorLayer.ClearPermanent();
     Host.Frame();
     Assert.Empty(GL.batches);
+    // What is drawn while the layer is disabled is dropped, not drawn once it is enabled again.
+    VectorLayer.inst.disabled = true;
+    VectorLayer.Line(new Vector3(0, 0), new Vector3(3, 4), red);
+    Host.Frame();
+    VectorLayer.inst.disabled = false;
+    Host.Frame();
+    Assert.Empty(GL.batches);
+  }
+
+  [Fact]
+  public void PooledSpritesGetTheSpriteMaterialAndMapPositionsAreFlipped() {
+    Game.Level(Game.ROOM);
+    SpriteRenderer r = Game.gc.CreateSpriteObj(Lib.inst.blank, Vector3.zero, "fx", "flash");
+    r.material = Lib.inst.flashMaterial;
+    Game.gc.DestroySpriteObj(r, null);
+    Assert.Same(r, Game.gc.CreateSpriteObj(Lib.inst.blank, Vector3.zero, "fx", "again"));
+    Assert.Same(Lib.inst.spriteMaterial, r.material);
+    Gfx g = new Gfx(r);
+    g.SetPosFromMap(8, 8, Game.gc.map);
+    Assert.Equal(Game.gc.map.pixelHeight - 8, g.transform.localPosition.y);
   }
 
   [Fact]

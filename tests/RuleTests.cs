@@ -65,6 +65,8 @@ public class RuleTests {
     Snake snake = map.allTiles.OfType<Snake>().Single(s => s.head == null);
     Assert.Equal(3, snake.body.Count);
     Assert.Equal(new Pos(4, 3), snake.body.Last().pos);
+    // A path may begin with its index.
+    Assert.Equal(new[] { new Pos(4, 1), new Pos(4, 3) }, Pos.ParsePath("1>[4,1]>[4,3]"));
   }
 
   [Fact]

@@ -318,6 +318,7 @@ public class SpriteText:MonoBehaviour
 				{
 					gameObject = new GameObject("char-"+currentChar+""+i);
 					renderer = gameObject.AddComponent<SpriteRenderer>();
+					renderer.enabled = visible;
 				}
 
 				gameObject.transform.SetParent(transform);

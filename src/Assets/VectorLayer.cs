@@ -41,6 +41,7 @@ public class VectorLayer:MonoBehaviour{
 
 	void OnPostRender(){ 
 
+		if(disabled && jobs != null) jobs.Clear();
 		if(disabled || gameObject == null || jobs == null) return;
 
 		GL.PushMatrix ();

@@ -255,6 +255,10 @@ public struct Pos // Custom positional structure for pseudo-3D grid emulation an
 				x = int.Parse(tempNumber);
 				tempNumber = string.Empty;
 			}
+			else if (pathStr[i] == '[')
+			{
+				tempNumber = string.Empty;
+			}
 			else if (pathStr[i] != '>' && pathStr[i] != '[')
 			{
 				tempNumber += pathStr[i];

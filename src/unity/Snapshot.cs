@@ -20,7 +20,7 @@ public class Snapshot {
 		cam.clearFlags = CameraClearFlags.SolidColor;
 
 		// save image
-		Texture2D tex = GetCameraTexture(cam, pixelsToUnits, true);
+		Texture2D tex = GetCameraTexture(cam, pixelsToUnits, transparency);
 
 		// return
 		Object.DestroyImmediate(cam.gameObject);
@@ -50,7 +50,7 @@ public class Snapshot {
 
 	// makes sprite
 	public static Sprite GetSprite(Vector3 camPos, Rect size, Rect section, Vector2 pivot, float pixelsToUnits, int cullingMask = 0, bool transparency = true) {
-		Texture2D tex = GetTexture(camPos, size, pixelsToUnits, cullingMask, true);
+		Texture2D tex = GetTexture(camPos, size, pixelsToUnits, cullingMask, transparency);
 		Sprite sprite = Sprite.Create(tex, section, pivot, pixelsToUnits);
 		return sprite;
 	}
@@ -81,7 +81,7 @@ public class Snapshot {
 					int order = 1;
 					foreach (Transform child in tile.transform) {
 						child.gameObject.layer = sortingLayer;
-						child.gameObject.GetComponent<SpriteRenderer>().sortingOrder = order;
+						child.gameObject.GetComponent<SpriteRenderer>().sortingOrder = order++;
 					}
 				}
 			}

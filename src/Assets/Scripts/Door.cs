@@ -63,7 +63,7 @@ public class Door : Tile {
 				if (map.occupied.ContainsKey(pos)) {
 					map.occupied.Remove(pos);
 				}
-				anim.SetScene("toDown");
+				anim.SetScene(init ? "down" : "toDown");
 				if (!init) {
 					SoundManager.QueueDistSound("door_slide_down", 
 						gc.player.pos.DistTo(pos));

@@ -284,7 +284,7 @@ public class GameController : MonoBehaviour {
       r.gameObject.SetActive(true);
       r.gameObject.name = name;
       r.color = Tile.SHOW_COL;
-      r.material = null;
+      r.material = Lib.inst.spriteMaterial;
       r.transform.localRotation = Quaternion.identity;
       r.transform.localScale = Vector3.one;
     } else {

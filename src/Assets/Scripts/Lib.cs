@@ -7,7 +7,7 @@ public class Lib : MonoBehaviour {
 
   public static Lib inst;
   public static int flashAmountId;
-  public Material flashMaterial;
+  public Material flashMaterial, spriteMaterial;
 
   const int TILE_SIZE = 16;
   const int DEBRIS_SIZE = 4;
@@ -52,6 +52,7 @@ public class Lib : MonoBehaviour {
     inst = this;
     flashAmountId = Shader.PropertyToID("_FlashAmount");
     flashMaterial = new Material(Shader.Find("Sprites/Flash"));
+    spriteMaterial = new Material(Shader.Find("Sprites/Default"));
     BuildSprites();
     BuildScenes();
   }
@@ -107,7 +108,7 @@ public class Lib : MonoBehaviour {
     softSwitchScenes = Table("up*2,down*2");
     hardSwitchScenes = Table("up*2,down*2");
     telepadScenes = Table("idle*4,out:6,in:6");
-    doorScenes = Table("up*2,toUp:4,toDown:4");
+    doorScenes = Table("up*2,down*2,toUp:4,toDown:4");
     lockScenes = Table("up*2,open:6");
     bombScenes = Table("idle*4");
     chestScenes = Table("open:6");

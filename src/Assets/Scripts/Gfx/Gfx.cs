@@ -71,7 +71,7 @@ public class Gfx
         v.y = map.pixelHeight - y;
 
         objPos.x = Mathf.Round(x);
-        objPos.y = Mathf.Round(y);
+        objPos.y = Mathf.Round(v.y);
         objPos.z = 0;
 
         transform.localPosition = objPos;

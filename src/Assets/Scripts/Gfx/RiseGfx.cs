@@ -34,7 +34,7 @@ public class RiseGfx : Gfx
         renderer.color = c;
 
         vy = (height / count) * dir;
-        alphaStep = (1f / count) * dir;
+        alphaStep = 1f / count;
 
         active = true;
     }

@@ -14,7 +14,7 @@ public class ScoreGfx : Gfx
     public DepthSorter[] depthSorters;
     public bool fade;
     public float alpha;
-    private Color _color;
+    private Color _color = Color.white;
 
     public ScoreGfx(Vector3 v, List<Sprite> sprites, int value = 0, int maxDigits = 3, int minDigits = 1, int tracking = 1) : base()
     {

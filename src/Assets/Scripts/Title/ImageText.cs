@@ -42,7 +42,7 @@ public class ImageText : MonoBehaviour
     protected RectTransform rectTransform;
 
     protected Sprite[] sprites;
-    public static Dictionary<char, Sprite> characters;
+    public Dictionary<char, Sprite> characters;
 
     protected static Vector3 defaultScale = new Vector3(1, 1, 1);
 
@@ -188,7 +188,7 @@ public class ImageText : MonoBehaviour
         {
             return;
         }
-        if (!initialised)
+        if (!initialised || sprites != fontList.sprites)
         {
             InitCharacters(fontList.sprites);
         }
@@ -331,6 +331,7 @@ public class ImageText : MonoBehaviour
                 {
                     gObject = new GameObject("char-" + current + string.Empty + i);
                     image = gObject.AddComponent<Image>();
+                    image.enabled = visible;
                 }
                 gObject.transform.SetParent(transform);
                 gObject.transform.localScale = defaultScale;

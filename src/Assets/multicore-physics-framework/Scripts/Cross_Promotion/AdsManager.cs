@@ -104,7 +104,7 @@ public class AdsManager : MonoBehaviour {
                     } else if (n.Name == "display") {
                         displayMode = n.InnerText == "onRestart" ? AdsDisplayMode.OnRestart : AdsDisplayMode.OnEndScreen;
                         if (n.Attributes.GetNamedItem("delay") != null) {
-                            delayBeforeDisplayingAd = float.Parse(n.Attributes.GetNamedItem("delay").Value);
+                            delayBeforeDisplayingAd = float.Parse(n.Attributes.GetNamedItem("delay").Value, System.Globalization.CultureInfo.InvariantCulture);
                         }
                     } else if (n.Name == "enabled") {
                         active = n.InnerText == "true";

@@ -83,15 +83,15 @@ public class CrossPromotion : MonoBehaviour {
             ads = categoryNodes.Item(0);
         }
         
-        if (ads.Attributes.GetNamedItem("frequency") != null) {
+        if (ads != null && ads.Attributes.GetNamedItem("frequency") != null) {
             frequency = int.Parse(ads.Attributes.GetNamedItem("frequency").Value);
         }
         
-        if (ads.Attributes.GetNamedItem("start") != null) {
+        if (ads != null && ads.Attributes.GetNamedItem("start") != null) {
             startSessionThreshold = int.Parse(ads.Attributes.GetNamedItem("start").Value);
         }
         
-        if (ads.Attributes.GetNamedItem("reset") != null) {
+        if (ads != null && ads.Attributes.GetNamedItem("reset") != null) {
             resetPeriod = int.Parse(ads.Attributes.GetNamedItem("reset").Value);
         }
         
