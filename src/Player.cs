@@ -317,10 +317,9 @@ public class Player : Actor {
             if (i < Tile.DIRS.Length) {
                 dir = Tile.DIRS[i];
             }
-            Transform transform = danger[dir].transform;
             Vector3 position = ToVector3(dir);
             dangerOutline[dir].transform.localPosition = position;
-            transform.localPosition = position;
+            danger[dir].transform.localPosition = position;
         }
     }
 
@@ -341,10 +340,10 @@ public class Player : Actor {
                 }
                 break;
             case Weapon.Type.SPEAR:
-                path = string.Empty + (pos.DistTo(target.pos));
+                path = pos.DistTo(target.pos).ToString();
                 break;
             case Weapon.Type.BOW:
-                path = string.Empty + (pos.DistTo(target.pos));
+                path = pos.DistTo(target.pos).ToString();
                 break;
         }
         Anim anim = Tile.map.TempAnim(
@@ -399,7 +398,7 @@ public class Player : Actor {
 
     public void Revive() {
         Explosion.Create(pos.x, pos.y, true);
-        this.input = this.dir = (this.lastDir = Tile.Dir.NONE);
+        this.input = this.dir = this.lastDir = Tile.Dir.NONE;
         oldPos = pos;
         Map.map.occupied[pos] = this;
         Map.map.enemyTargets.Add(this);

@@ -56,7 +56,7 @@ public class SpriteText:MonoBehaviour
 
 	private void InitCharacters()
 	{
-		sprites = (Sprite[])Resources.LoadAll<Sprite>("Textures/font-small-chunk-8x8");
+		sprites = Resources.LoadAll<Sprite>("Textures/font-small-chunk-8x8");
 		characters = new Dictionary<char, Sprite>{ 
 			{ 'a', sprites[0] }, 
 			{ 'b', sprites[1] }, 

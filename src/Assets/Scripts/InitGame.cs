@@ -1,13 +1,12 @@
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-public class InitGame : object
+public class InitGame
 {
 	public const int TIME_UNIT = 60;
 
-	public const int UPDATE = 0x2;
+	public const int UPDATE = 2;
 
 	public static string GOOGLE_LEADERBOARD = "YOUR_GOOGLE_LEADERBOARD_ID";
 
@@ -69,8 +68,8 @@ public class InitGame : object
 			SoundManager.Init();
 			LevelSelectUI.InitLevels();
 			GameController.InitScores();
-			QualitySettings.vSyncCount = 0x2;
-			Application.targetFrameRate = 0x1E;
+			QualitySettings.vSyncCount = 2;
+			Application.targetFrameRate = 30;
 			TransitionCanvas.prefab = transitionPrefab;
 			if (GameCenterSingleton.Instance == null)
 			{

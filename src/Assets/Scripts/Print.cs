@@ -11,7 +11,7 @@ public static class Print
 			{
 				empty += ", ";
 			}
-			empty = empty + string.Empty + values[i];
+			empty += values[i];
 		}
 		Debug.Log(empty);
 	}

@@ -768,8 +768,7 @@ public class Room {
 
   public string GetItem(string[] names, float[] weights, float[] decay = null, int[] counts = null,
     int[] limits = null) {
-    int index = 0;
-    index = Rng.GetWeighted(weights);
+    int index = Rng.GetWeighted(weights);
     if (decay != null) {
       weights[index] -= decay[index];
       if (weights[index] < 0) {
@@ -782,8 +781,7 @@ public class Room {
         weights[index] = 0f;
       }
     }
-    string s = names[index];
-    return s;
+    return names[index];
   }
 
   public static bool AddToSpawns(Tile t, int dist) {

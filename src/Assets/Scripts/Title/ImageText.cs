@@ -325,11 +325,11 @@ public class ImageText : MonoBehaviour
                     image = imagePool.Pop();
                     gObject = image.gameObject;
                     image.enabled = visible;
-                    gObject.name = "char-" + current + string.Empty + i;
+                    gObject.name = "char-" + current + i;
                 }
                 else
                 {
-                    gObject = new GameObject("char-" + current + string.Empty + i);
+                    gObject = new GameObject("char-" + current + i);
                     image = gObject.AddComponent<Image>();
                     image.enabled = visible;
                 }
@@ -410,9 +410,7 @@ public class ImageText : MonoBehaviour
                     lastWordLength = 0;
                     lastWhitespace = 0;
                     widthBeforeWordWrap = charWidth;
-                    var list = new List<Image>();
-                    list.Add(last);
-                    newline = list;
+                    newline = new List<Image> { last };
                     newlineString = string.Empty + bye;
                 }
                 else
