@@ -53,19 +53,19 @@ public class Player : Actor {
         dangerOutline = new Dictionary<Tile.Dir, Anim>();
         dangerFade = new Dictionary<Tile.Dir, float>();
         for (int i = 0; i < Tile.DIRS.Length + 1; i++) {
-            Tile.Dir dir2 = Tile.Dir.NONE;
+            Tile.Dir dangerDir = Tile.Dir.NONE;
             if (i < Tile.DIRS.Length) {
-                dir2 = Tile.DIRS[i];
+                dangerDir = Tile.DIRS[i];
             }
             SpriteRenderer spriteRenderer = Tile.gc.CreateSpriteObj(
                 Lib.inst.dangerCross[0],
-                ToVector3(dir2),
+                ToVector3(dangerDir),
                 "tile",
                 "dangerCross" + i
             );
             spriteRenderer.color = Tile.HIDE_COL;
             DepthSorter.last.zPos = 3f;
-            danger[dir2] = Tile.map.AddAnim(
+            danger[dangerDir] = Tile.map.AddAnim(
                 spriteRenderer,
                 DepthSorter.last,
                 Lib.inst.dangerCrossScenes,
@@ -74,21 +74,21 @@ public class Player : Actor {
             );
             spriteRenderer = Tile.gc.CreateSpriteObj(
                 Lib.inst.dangerCrossOutline[0],
-                ToVector3(dir2),
+                ToVector3(dangerDir),
                 "overlay",
                 "dangerCrossOutline" + i,
                 null,
                 false
             );
             spriteRenderer.color = Tile.HIDE_COL;
-            dangerOutline[dir2] = Tile.map.AddAnim(
+            dangerOutline[dangerDir] = Tile.map.AddAnim(
                 spriteRenderer,
                 null,
                 Lib.inst.dangerCrossScenes,
                 "outline",
                 false
             );
-            dangerFade[dir2] = 0f;
+            dangerFade[dangerDir] = 0f;
         }
         Equip(Weapon.Type.NONE, 0, false);
     }
@@ -468,19 +468,19 @@ public class Player : Actor {
     }
 
     private void LoadKeyboard() {
-        float axisRaw = Input.GetAxisRaw("Horizontal");
-        float axisRaw2 = Input.GetAxisRaw("Vertical");
-        if (axisRaw != 0f || axisRaw2 != 0f) {
-            if (axisRaw < 0f) {
+        float horizontal = Input.GetAxisRaw("Horizontal");
+        float vertical = Input.GetAxisRaw("Vertical");
+        if (horizontal != 0f || vertical != 0f) {
+            if (horizontal < 0f) {
                 input |= Tile.Dir.LEFT;
             }
-            if (axisRaw > 0f) {
+            if (horizontal > 0f) {
                 input |= Tile.Dir.RIGHT;
             }
-            if (axisRaw2 < 0f) {
+            if (vertical < 0f) {
                 input |= Tile.Dir.DOWN;
             }
-            if (axisRaw2 > 0f) {
+            if (vertical > 0f) {
                 input |= Tile.Dir.UP;
             }
         }
@@ -500,7 +500,7 @@ public class Player : Actor {
 
     public void UpdateDangerMap() {
         Tile.Dir dir = Tile.Dir.NONE;
-        Tile.Dir dir2 = CanMove(true);
+        Tile.Dir possible = CanMove(true);
         if (Tile.gc.state == GameController.State.NORMAL && active) {
             if (dangerCount > 0) {
                 dangerCount--;
@@ -512,7 +512,7 @@ public class Player : Actor {
                     dir = Tile.DIRS[i];
                 }
                 if (Tile.map.dangerMap.ContainsKey(pos.Dir(dir, 1))) {
-                    if (i == Tile.DIRS.Length || (dir2 & dir) != Tile.Dir.NONE) {
+                    if (i == Tile.DIRS.Length || (possible & dir) != Tile.Dir.NONE) {
                         if (dangerFade[dir] < 1f) {
                             dangerFade[dir] += DANGER_FADE_STEP;
                             danger[dir].renderer.color = new Color(1f, 1f, 1f, dangerFade[dir]);

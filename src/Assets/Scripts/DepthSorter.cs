@@ -54,17 +54,17 @@ public class DepthSorter : MonoBehaviour, IComparable {
 			return 0;
 		if(t == null)
 			return 1;
-		DepthSorter het = obj as DepthSorter;
-		if(het.t == null)
+		DepthSorter other = obj as DepthSorter;
+		if(other.t == null)
 			return -1;
 		y = t.localPosition.y - zPos;
-		het.y = het.t.localPosition.y - het.zPos;
-		if(y == het.y) {
-			if(itemN < het.itemN)
+		other.y = other.t.localPosition.y - other.zPos;
+		if(y == other.y) {
+			if(itemN < other.itemN)
 				return 1;
 			else
 				return -1;
-		} else if(y < het.y) {
+		} else if(y < other.y) {
 			return 1;
 		} else {
 			return -1;

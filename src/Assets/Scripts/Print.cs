@@ -4,15 +4,15 @@ public static class Print
 {
 	public static void Out(params object[] values)
 	{
-		string empty = string.Empty;
+		string line = string.Empty;
 		for (int i = 0; i < values.Length; i++)
 		{
 			if (i > 0)
 			{
-				empty += ", ";
+				line += ", ";
 			}
-			empty += values[i];
+			line += values[i];
 		}
-		Debug.Log(empty);
+		Debug.Log(line);
 	}
 }

@@ -560,35 +560,35 @@ public class Room {
       p = allKeys[i];
 
       int stringNum = 0;
-      string s1 = plan[p];
-      string numString = Tile.PrefixAndNumber(s1, out stringNum);
+      string tileId = plan[p];
+      string prefix = Tile.PrefixAndNumber(tileId, out stringNum);
 
       tiles.TryGetValue(p, out t);
       if (t != null) {
 
-        if (numString == Room.RESERVED) {
+        if (prefix == Room.RESERVED) {
           continue;
         }
 
-        if (numString == null) {
+        if (prefix == null) {
           t.Kill(false);
           tiles.Remove(p);
           holdUps.Remove(p);
           continue;
         }
 
-        if (numString.Contains("Wall")) {
-          t.SetAsWall(s1);
+        if (prefix.Contains("Wall")) {
+          t.SetAsWall(tileId);
         }
         else {
-          Tile next = Tile.CreateTile(s1, p.x, p.y, "entity");
+          Tile next = Tile.CreateTile(tileId, p.x, p.y, "entity");
 
-          if (s1 == "Spawner" || s1 == "BreakableTrap") {
+          if (tileId == "Spawner" || tileId == "BreakableTrap") {
 
             string spawned = RollSpawn(threatUsedWeights);
             next.SetSpawned(spawned);
 
-            if (s1 == "Spawner") {
+            if (tileId == "Spawner") {
               switch (spawned) {
                 case "SkeletonPush":
                 case "TurnerPush":

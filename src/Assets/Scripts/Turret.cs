@@ -41,7 +41,7 @@ public class Turret : Actor {
 	public override void RoomInit(Dictionary<Pos, string> plan) {
 		
 		int dist = 0;
-		Tile.Dir shortestDir = Tile.Dir.NONE;
+		Tile.Dir longestDir = Tile.Dir.NONE;
 		
 		for (int i = 0; i < Tile.DIRS.Length; i++) {
 			
@@ -62,12 +62,12 @@ public class Turret : Actor {
 			
 			if (dc > dist) {
 				dist = dc;
-				shortestDir = d;
+				longestDir = d;
 			}
 			
 		}
 		
-		SetDir(shortestDir);
+		SetDir(longestDir);
 		SetDelay(Mathf.Max(dist - 1, 4));
 		
 	}

@@ -230,7 +230,7 @@ public class ImageText : MonoBehaviour
 
         var newline = new List<Image>();
         var newlineChars = new List<Image>();
-        var newlineChars2 = new List<Image>();
+        var insertedImages = new List<Image>();
         var newlineString = string.Empty;
 
         int lastWhitespace = 0;
@@ -339,7 +339,7 @@ public class ImageText : MonoBehaviour
                 if (sprite == spriteInsert)
                 {
                     image.color = Color.white;
-                    newlineChars2.Add(image);
+                    insertedImages.Add(image);
                 }
                 else
                 {
@@ -444,7 +444,7 @@ public class ImageText : MonoBehaviour
 
         float offsetX = 0;
         float offsetY = 0;
-        float runningWidth2 = 0;
+        float lineRunningWidth = 0;
         float runningHeight = 0;
 
         // calculate scroll position of the text
@@ -464,7 +464,7 @@ public class ImageText : MonoBehaviour
         // iterate over the characters, offsetting them horizontally
         for (int i = 0; i < lines.Count; i++)
         {
-            runningWidth2 = 0;
+            lineRunningWidth = 0;
             lastWhitespace = 0;
             if (lines[i].Count > 0)
             {
@@ -493,14 +493,14 @@ public class ImageText : MonoBehaviour
                 {
                     if (j > lastWhitespace)
                     {
-                        runningWidth2 += tracking;
+                        lineRunningWidth += tracking;
                     }
                     // increase the running width by half the character width so we can
                     // position it at the centre of the sprite:
-                    runningWidth2 += image.sprite.rect.width * 0.5f;
+                    lineRunningWidth += image.sprite.rect.width * 0.5f;
 
                     // add offset values
-                    offset.x = offsetX + runningWidth2;
+                    offset.x = offsetX + lineRunningWidth;
                     offset.y = offsetY + runningHeight;
 
                     image.rectTransform.sizeDelta = new Vector2(image.sprite.rect.width, image.sprite.rect.height);
@@ -508,12 +508,12 @@ public class ImageText : MonoBehaviour
                     image.gameObject.transform.localPosition = offset;
 
                     // increase the running width by the other half
-                    runningWidth2 += image.sprite.rect.width * 0.5f;
+                    lineRunningWidth += image.sprite.rect.width * 0.5f;
                 }
                 else // special case for whitespace, we need to offset the next
                 {
                     // character but there's no image
-                    runningWidth2 += whitespaceLength;
+                    lineRunningWidth += whitespaceLength;
                     lastWhitespace = j + 1;
                 }
             }
@@ -523,12 +523,12 @@ public class ImageText : MonoBehaviour
                 runningHeight -= lineHeights[i] * .5f;
             }
         }
-        _endOfLine = new Vector3(offsetX + runningWidth2, 0);
+        _endOfLine = new Vector3(offsetX + lineRunningWidth, 0);
         endOfLineSet = true;
 
-        if (newlineChars2.Count > 0)
+        if (insertedImages.Count > 0)
         {
-            foreach (Image p in newlineChars2)
+            foreach (Image p in insertedImages)
             {
                 Vector3 off = new Vector3(p.sprite.bounds.min.x + (p.sprite.bounds.size.x) * 0.5f, p.sprite.bounds.min.y + p.sprite.bounds.size.y * 0.5f);
                 p.gameObject.transform.localPosition -= off;
