@@ -24,10 +24,10 @@ public class Snake : Actor {
         int offset = 0;
         Pos pos = this.pos;
         while (length > 0) {
-            offset = Rng.GetInt(4);
+            offset = Rng.GetInt(Tile.DIRS.Length);
             int i = 0;
             for (; i < Tile.DIRS.Length; i++) {
-                Pos p = pos.Dir(Tile.DIRS[(i + offset) % 4]);
+                Pos p = pos.Dir(Tile.DIRS[(i + offset) % Tile.DIRS.Length]);
                 if (Map.map.occupied.ContainsKey(p)) {
                     continue;
                 }
@@ -36,7 +36,7 @@ public class Snake : Actor {
                 }
                 string text = string.Empty;
                 plan.TryGetValue(p, out text);
-                if (text == "X") {
+                if (text == Room.RESERVED) {
                     continue;
                 }
                 Tile tile = null;
@@ -48,7 +48,7 @@ public class Snake : Actor {
                     break;
                 }
             }
-            if (i == 4) {
+            if (i == Tile.DIRS.Length) {
                 break;
             }
         }

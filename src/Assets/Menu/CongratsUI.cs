@@ -20,7 +20,7 @@ public class CongratsUI : MonoBehaviour {
 			SoundManager.UIBackButtonSound();
 		});
 		
-		if(GameController.selectedLevelN < 10) {
+		if(GameController.selectedLevelN < LevelSelectUI.LEVELS_PER_PACK) {
 
 			Achievements.Unlock(Achievements.ID.GRADUATE);
 

@@ -344,7 +344,7 @@ public class Actor : Tile {
       stealthed = 2;
       renderer.color = STEALTH_COL;
     } else if (stealthed > 0) {
-      if (--stealthed == 1) renderer.color = new Color(1, 1, 1, 1);
+      if (--stealthed == 1) renderer.color = SHOW_COL;
     }
 
     if (floor != null && (floor.prop & Prop.OIL) != 0) {
@@ -413,7 +413,7 @@ public class Actor : Tile {
   public virtual void AttackAnim(Tile target) {
     int delay = 0;
     if (target == gc.player) {
-      delay = 25;
+      delay = GameController.DEATH_PAUSE;
       SoundManager.QueueDelaySound("enemy_attack", 1, delay);
     } else {
       SoundManager.QueueDistSound("enemy_attack", gc.player.pos.DistTo(pos), string.Empty);

@@ -80,7 +80,7 @@ public class Bishop : Actor {
 
   public override void PlayerDeathPauseBegin() {
     if (target == gc.player) {
-      anim.DelayScene(25, "in");
+      anim.DelayScene(GameController.DEATH_PAUSE, "in");
     }
   }
 

@@ -43,7 +43,7 @@ public class DebrisGfx : Gfx {
 	public static float cx;
 	public static float cy;
 	public static Tile.Dir dir;
-	public static Rect tile = new Rect(0, 0, 16, 16);
+	public static Rect tile = new Rect(0, 0, Tile.SIZE, Tile.SIZE);
 	public override void Main() {
 		speed.x *= damping;
 		speed.y *= damping;
@@ -53,15 +53,15 @@ public class DebrisGfx : Gfx {
 		Tile tStand = null; //tile that entity is standing on
 
 		if(!falling) { //debris resist tall walls by flying on top of them; falling into pits is different
-			int px = Mathf.FloorToInt((v.x - size.x) / 16f);
-			int py = Mathf.FloorToInt((v.y - size.y) / 16f);
-			int qx = Mathf.FloorToInt((v.x + size.x) / 16f);
-			int qy = Mathf.FloorToInt((v.y + size.y) / 16f);
+			int px = Mathf.FloorToInt((v.x - size.x) / Tile.SIZE);
+			int py = Mathf.FloorToInt((v.y - size.y) / Tile.SIZE);
+			int qx = Mathf.FloorToInt((v.x + size.x) / Tile.SIZE);
+			int qy = Mathf.FloorToInt((v.y + size.y) / Tile.SIZE);
 			for(int zx=px;zx<=qx;zx++) for(int zy=py;zy<=qy;zy++) {
 				p.x = zx;
 				p.y = zy;
-				tile.x = zx * 16f;
-				tile.y = zy * 16f;
+				tile.x = zx * Tile.SIZE;
+				tile.y = zy * Tile.SIZE;
 				gc.map.tiles.TryGetValue(p, out tStand);
 				if(tStand != null && (tStand.prop & Tile.Prop.WALL) != 0 || gc.map.occupied.ContainsKey(p)) {
 					if(v.x - size.x < tile.x + tile.width && v.x + size.x > tile.x && v.y - size.y < tile.y + tile.height && v.y + size.y > tile.y) {
@@ -107,8 +107,8 @@ public class DebrisGfx : Gfx {
 			}
 		}
 
-		p.x = Mathf.FloorToInt(v.x / 16f);
-		p.y = Mathf.FloorToInt(v.y / 16f);
+		p.x = Mathf.FloorToInt(v.x / Tile.SIZE);
+		p.y = Mathf.FloorToInt(v.y / Tile.SIZE);
 
 		gc.map.tiles.TryGetValue(p, out tStand);
 		if (tStand == null) { //falling into pit

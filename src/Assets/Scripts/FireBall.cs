@@ -150,19 +150,19 @@ public class FireBall : Actor {
 	public override Vector3 ToVector3(Dir d = Dir.NONE) {
         switch (d) {
 		case Dir.UP:
-            return new Vector3((pos.x + 0.5f) * 16, Y_OFFSET_UP + 
-                (gc.height - pos.y) * 16) + PIX_FIX;
+            return new Vector3((pos.x + 0.5f) * SIZE, Y_OFFSET_UP + 
+                (gc.height - pos.y) * SIZE) + PIX_FIX;
 		case Dir.RIGHT:
-            return new Vector3((pos.x + 1.5f) * 16, Y_OFFSET + 
-                (gc.height - (pos.y + 1)) * 16) + PIX_FIX;
+            return new Vector3((pos.x + 1.5f) * SIZE, Y_OFFSET + 
+                (gc.height - (pos.y + 1)) * SIZE) + PIX_FIX;
 		case Dir.DOWN:
-            return new Vector3((pos.x + 0.5f) * 16, Y_OFFSET + 
-                (gc.height - (pos.y + 2)) * 16) + PIX_FIX;
+            return new Vector3((pos.x + 0.5f) * SIZE, Y_OFFSET + 
+                (gc.height - (pos.y + 2)) * SIZE) + PIX_FIX;
 		case Dir.LEFT:
-            return new Vector3((pos.x - 0.5f) * 16, Y_OFFSET + 
-                (gc.height - (pos.y + 1)) * 16) + PIX_FIX;
+            return new Vector3((pos.x - 0.5f) * SIZE, Y_OFFSET + 
+                (gc.height - (pos.y + 1)) * SIZE) + PIX_FIX;
 		}
-        return new Vector3((pos.x + 0.5f) * 16, Y_OFFSET + 
-            (gc.height - (pos.y + 1)) * 16) + PIX_FIX;
+        return new Vector3((pos.x + 0.5f) * SIZE, Y_OFFSET + 
+            (gc.height - (pos.y + 1)) * SIZE) + PIX_FIX;
 	}
 }

@@ -148,7 +148,7 @@ public class Friend : Actor {
 	public void Collect() {
 		SpriteRenderer balloonRend = gc.CreateSpriteObj(
 			Lib.inst.friendBalloon[0], 
-			ToVector3() + new Vector3(0, 28), "tile", "balloon");
+			ToVector3() + new Vector3(0, BalloonGfx.BALLOON_GAP), "tile", "balloon");
         depthSorter.zPos = FX_Z;
         DepthSorter.last.zPos = FX_Z;
         Anim balloonAnim = map.AddAnim(

@@ -16,7 +16,7 @@ public class Hopper : Monster {
 			case State.IDLE:
 				Chase();
 				if (dir != Tile.Dir.NONE) {
-					gfx = new EaseGfx(gameObject, ToVector3(Tile.Dir.NONE), ToVector3(dir), new EaseGfx.Ease(Easing.Linear), 3, EaseGfx.Transit.POSITION);
+					gfx = new EaseGfx(gameObject, ToVector3(Tile.Dir.NONE), ToVector3(dir), new EaseGfx.Ease(Easing.Linear), MOVE_FRAMES, EaseGfx.Transit.POSITION);
 					Tile.map.occupied.Remove(pos);
 					oldPos = pos;
 					pos.Step(dir, 1);
@@ -29,7 +29,7 @@ public class Hopper : Monster {
 				break;
 			case State.JUMPING:
 				Tile.map.airOccupied.Remove(pos);
-				gfx = new EaseGfx(gameObject, ToVector3(Tile.Dir.NONE), ToVector3(dir), new EaseGfx.Ease(Easing.Linear), 3, EaseGfx.Transit.POSITION);
+				gfx = new EaseGfx(gameObject, ToVector3(Tile.Dir.NONE), ToVector3(dir), new EaseGfx.Ease(Easing.Linear), MOVE_FRAMES, EaseGfx.Transit.POSITION);
 				oldPos = pos;
 				pos.Step(dir, 1);
 				landing = true;

@@ -67,7 +67,7 @@ public class King : Actor {
 
 	public override void PlayerDeathPauseBegin() {
 		if (target == Tile.gc.player) {
-			anim.DelayScene(25, "in");
+			anim.DelayScene(GameController.DEATH_PAUSE, "in");
 		}
 	}
 

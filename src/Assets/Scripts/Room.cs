@@ -181,7 +181,7 @@ public class Room {
       idsUsed |= id;
     }
     else {
-      id = (~idsUsed) & 7;
+      id = (~idsUsed) & RANGE_MASK;
 
       tiles.TryGetValue(player, out t);
       if (t != null) {
@@ -192,7 +192,7 @@ public class Room {
       }
 
       idsUsed = reservedId | id;
-      safeId = 7 & (~idsUsed);
+      safeId = RANGE_MASK & (~idsUsed);
     }
 
     if (dir == Tile.Dir.NONE) {
@@ -652,19 +652,19 @@ public class Room {
       if (Rng.CoinFlip()) {
         width += 2;
         if (width >= MAX_WIDTH)
-          width -= 5;
+          width -= MAX_BOUNCE;
       }
       else {
         height += 2;
         if (height >= MAX_HEIGHT)
-          height -= 5;
+          height -= MAX_BOUNCE;
       }
     }
 
     if (dir == Tile.Dir.NONE) {
       idsUsed = 0;
       roomCount = 0;
-      weaponDrop = 0f;
+      weaponDrop = WEAPON_DROP_INIT;
 
       rooms = new List<Room>();
       fadeIns = new List<Gfx>();

@@ -48,7 +48,7 @@ public class LeafDebrisGfx : Gfx
         renderer.color = Tile.HIDE_COL;
     }
 
-    public static Rect tile = new Rect(0f, 0f, 16f, 16f);
+    public static Rect tile = new Rect(0f, 0f, Tile.SIZE, Tile.SIZE);
 
     public override void Main()
     {

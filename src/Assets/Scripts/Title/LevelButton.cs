@@ -26,7 +26,7 @@ public class LevelButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
     {
         n = levelNum;
         string name = LevelSelectUI.LEVELS[n];
-        state = PlayerPrefs.GetInt(LevelSelectUI.currentMode + name, (levelNum == 0) ? 1 : 0);        // level is locked if we haven't played it
+        state = PlayerPrefs.GetInt(LevelSelectUI.currentMode + name, (levelNum == 0) ? UNLOCKED : LOCKED);        // level is locked if we haven't played it
 
         if (sprites != null)
         {

@@ -103,17 +103,17 @@ public class LevelSelectUI : MonoBehaviour
 
             NUM_LOOKUP[name] = i;
 
-            int saveData = PlayerPrefs.GetInt(GameController.Mode.TUTORIAL + LEVELS[i], 0);
-            if (i > 0 && Completed(LEVELS[i - 1]) && saveData == 0)
+            int saveData = PlayerPrefs.GetInt(GameController.Mode.TUTORIAL + LEVELS[i], LOCKED);
+            if (i > 0 && Completed(LEVELS[i - 1]) && saveData == LOCKED)
             {
-                PlayerPrefs.SetInt(GameController.Mode.TUTORIAL + LEVELS[i], 1);
+                PlayerPrefs.SetInt(GameController.Mode.TUTORIAL + LEVELS[i], UNLOCKED);
             }
 
             int chapterStart = i / LEVELS_PER_PACK * LEVELS_PER_PACK;     // how many chapters deep
             Debug.Log(chapterStart + " " + (i == chapterStart));
-            if (i == chapterStart && saveData == 0)
+            if (i == chapterStart && saveData == LOCKED)
             {
-                PlayerPrefs.SetInt(GameController.Mode.TUTORIAL + LEVELS[i], 1);
+                PlayerPrefs.SetInt(GameController.Mode.TUTORIAL + LEVELS[i], UNLOCKED);
             }
         }
     }
@@ -122,20 +122,20 @@ public class LevelSelectUI : MonoBehaviour
     // returns true if this is the end of the chapter
     public static bool CompleteLevel(string name, GameController.Mode mode = GameController.Mode.TUTORIAL)
     {
-        int saveData = PlayerPrefs.GetInt(mode + name, 0);
-        if (saveData != 2)
+        int saveData = PlayerPrefs.GetInt(mode + name, LOCKED);
+        if (saveData != COMPLETE)
         {
-            PlayerPrefs.SetInt(mode + name, 2);
+            PlayerPrefs.SetInt(mode + name, COMPLETE);
         }
 
         int n = NUM_LOOKUP[name];
         if (n < LEVELS.Length - 1)
         {
             string nextName = LEVELS[n + 1];
-            int nextLvl = PlayerPrefs.GetInt(mode + nextName, 0);
-            if (nextLvl < 1)
+            int nextLvl = PlayerPrefs.GetInt(mode + nextName, LOCKED);
+            if (nextLvl < UNLOCKED)
             {
-                PlayerPrefs.SetInt(mode + nextName, 1);
+                PlayerPrefs.SetInt(mode + nextName, UNLOCKED);
             }
         }
         return ((n + 1) % LEVELS_PER_PACK == 0);
@@ -145,8 +145,8 @@ public class LevelSelectUI : MonoBehaviour
     // (so that have just become unlocked)
     public static bool Skippable(string name, int n, GameController.Mode mode = GameController.Mode.TUTORIAL) 
     {
-        int saveData = PlayerPrefs.GetInt(mode + name, 0);
-        if (saveData >= 2)
+        int saveData = PlayerPrefs.GetInt(mode + name, LOCKED);
+        if (saveData >= COMPLETE)
         {
             return false;
         }
@@ -154,8 +154,8 @@ public class LevelSelectUI : MonoBehaviour
         if (n < LEVELS.Length - 1)
         {
             string nextName = LEVELS[n + 1];
-            saveData = PlayerPrefs.GetInt(mode + nextName, 0);
-            if (saveData >= 1)
+            saveData = PlayerPrefs.GetInt(mode + nextName, LOCKED);
+            if (saveData >= UNLOCKED)
             {
                 return false;
             }
@@ -166,8 +166,8 @@ public class LevelSelectUI : MonoBehaviour
 
     public static bool Completed(string name, GameController.Mode mode = GameController.Mode.TUTORIAL)
     {
-        int saveData = PlayerPrefs.GetInt(mode + name, 0);
-        if (saveData >= 2) 
+        int saveData = PlayerPrefs.GetInt(mode + name, LOCKED);
+        if (saveData >= COMPLETE) 
         {
         return true;
         }
@@ -178,8 +178,8 @@ public class LevelSelectUI : MonoBehaviour
     {
         foreach (string level in DATA_LOOKUP.Keys)
         {
-            int saveData = PlayerPrefs.GetInt(mode + level, 0);
-            if (saveData == 0) PlayerPrefs.SetInt(mode + level, 1);
+            int saveData = PlayerPrefs.GetInt(mode + level, LOCKED);
+            if (saveData == LOCKED) PlayerPrefs.SetInt(mode + level, UNLOCKED);
         }
 
     }
