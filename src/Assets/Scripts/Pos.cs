@@ -259,7 +259,7 @@ public struct Pos // Custom positional structure for pseudo-3D grid emulation an
 			{
 				tempNumber = string.Empty;
 			}
-			else if (pathStr[i] != '>' && pathStr[i] != '[')
+			else if (pathStr[i] != '>')
 			{
 				tempNumber += pathStr[i];
 			}
